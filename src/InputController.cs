@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The touches, or the mouse where there are none. ClearInputs makes the inputs that are down now
+/// count as none until they are lifted, so the touch that pressed a button does not act on the
+/// canvas.
+/// </summary>
+public class InputController : MonoBehaviour
+{
+    public static InputController instance;
+
+    HashSet<int> clearedFingers = new HashSet<int>();
+    bool mouseCleared;
+
+    void Awake()
+    {
+        instance = this;
+    }
+
+    public void ClearInputs()
+    {
+        foreach (Touch touch in Input.touches)
+        {
+            clearedFingers.Add(touch.fingerId);
+        }
+        mouseCleared = Input.GetMouseButton(0);
+    }
+
+    List<Touch> GetTouches()
+    {
+        var result = new List<Touch>();
+        foreach (Touch touch in Input.touches)
+        {
+            if (!clearedFingers.Contains(touch.fingerId))
+            {
+                result.Add(touch);
+            }
+        }
+        return result;
+    }
+
+    void Update()
+    {
+        clearedFingers.RemoveWhere(id => System.Array.FindIndex(Input.touches, t => t.fingerId == id) < 0);
+        if (!Input.GetMouseButton(0))
+        {
+            mouseCleared = false;
+        }
+    }
+
+    public int GetInputCount()
+    {
+        if (Input.touchCount > 0)
+        {
+            return GetTouches().Count;
+        }
+        return Input.GetMouseButton(0) && !mouseCleared ? 1 : 0;
+    }
+
+    public bool GetInputBegan(int index)
+    {
+        if (Input.touchCount > 0)
+        {
+            return GetTouches()[index].phase == TouchPhase.Began;
+        }
+        return Input.GetMouseButtonDown(0) && !mouseCleared;
+    }
+
+    public Vector2 GetPosition(int index)
+    {
+        if (Input.touchCount > 0)
+        {
+            return GetTouches()[index].position;
+        }
+        return Input.mousePosition;
+    }
+
+    public Vector2 GetDeltaPosition(int index)
+    {
+        if (Input.touchCount > 0)
+        {
+            return GetTouches()[index].deltaPosition;
+        }
+        return Vector2.zero;
+    }
+}
