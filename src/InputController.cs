@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The touches, or the mouse where there are none. ClearInputs makes the inputs that are down now
+/// The touches still down, or the mouse where there are none. ClearInputs makes the inputs that are down now
 /// count as none until they are lifted, so the touch that pressed a button does not act on the
 /// canvas.
 /// </summary>
@@ -32,7 +32,8 @@ public class InputController : MonoBehaviour
         var result = new List<Touch>();
         foreach (Touch touch in Input.touches)
         {
-            if (!clearedFingers.Contains(touch.fingerId))
+            bool lifted = touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
+            if (!lifted && !clearedFingers.Contains(touch.fingerId))
             {
                 result.Add(touch);
             }
