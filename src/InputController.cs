@@ -43,7 +43,8 @@ public class InputController : MonoBehaviour
 
     void Update()
     {
-        clearedFingers.RemoveWhere(id => System.Array.FindIndex(Input.touches, t => t.fingerId == id) < 0);
+        // A cleared finger counts again once it has been lifted.
+        clearedFingers.RemoveWhere(id => !System.Array.Exists(Input.touches, t => t.fingerId == id && t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled));
         if (!Input.GetMouseButton(0))
         {
             mouseCleared = false;

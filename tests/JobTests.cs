@@ -291,7 +291,9 @@ public class JobTests
         var shot = new Texture2D(2, 2);
         shot.LoadImage(File.ReadAllBytes(png));
         Assert.Equal(500, shot.width);
-        Assert.Equal(Color.white, (Color)shot.GetPixel(shot.width - 1, 0));
+        Assert.Equal(Color.white, (Color)shot.GetPixel(shot.width - 124, 30));
+        Assert.NotEqual(Color.white, (Color)shot.GetPixel(shot.width - 125, 0));
+        Assert.NotEqual(Color.white, (Color)shot.GetPixel(shot.width - 1, 31));
         Assert.Equal(new Color(1f, 0f, 0f), (Color)shot.GetPixel(shot.width / 2, shot.height / 2));
         Assert.True(app.Shown("AndroidShareContextMenu"));
         app.Run("tap AndroidShareButton");
