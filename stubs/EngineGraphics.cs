@@ -107,20 +107,20 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         public static RenderTexture active;
-        readonly Color32[] data;
+        Color32[] data;
         internal Action<Color32[]> fill;
 
         public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
             this.height = height;
-            data = new Color32[width * height];
         }
 
         internal Color32[] Pixels
         {
             get
             {
+                data = data ?? new Color32[width * height];
                 var pending = fill;
                 fill = null;
                 pending?.Invoke(data);
