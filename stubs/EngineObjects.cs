@@ -379,14 +379,19 @@ namespace UnityEngine
 
         static List<Behaviour> Behaviours(GameObject go) { return go.components.OfType<Behaviour>().Where(b => !b.destroyed).ToList(); }
 
-        internal static void Call(Behaviour target, string method, params object[] args)
+        static MethodInfo Method(Type type, string method)
         {
-            var type = target.GetType();
             if (!methods.TryGetValue((type, method), out var info))
             {
                 info = type.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 methods[(type, method)] = info;
             }
+            return info;
+        }
+
+        internal static void Call(Behaviour target, string method, params object[] args)
+        {
+            var info = Method(target.GetType(), method);
             if (info == null) return;
             try
             {
@@ -440,7 +445,7 @@ namespace UnityEngine
             camera.RenderLater(source);
             foreach (var b in Behaviours(camera.gameObject).OfType<MonoBehaviour>().Where(b => b.enabledState))
             {
-                if (b.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null) continue;
+                if (Method(b.GetType(), "OnRenderImage") == null) continue;
                 var destination = new RenderTexture(source.width, source.height, 24);
                 RenderTexture.active = source;
                 Call(b, "OnRenderImage", source, destination);

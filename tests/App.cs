@@ -43,10 +43,16 @@ sealed class App : IDisposable
     /// <summary>Adds a picture from the gallery and lets it grow.</summary>
     public App Add(string picture) { return Run("tap PlusButton\ntap GalleryButton\n" + picture + "\nwait 1"); }
 
-    public static string Picture(int width, int height, Color color)
+    public static Texture2D Filled(int width, int height, Color color)
     {
         var tex = new Texture2D(width, height);
         tex.SetPixels(Enumerable.Repeat(color, width * height).ToArray());
+        return tex;
+    }
+
+    public static string Picture(int width, int height, Color color)
+    {
+        var tex = Filled(width, height, color);
         string path = Path.Combine(Path.GetTempPath(), "collage-" + width + "x" + height + "-" + Guid.NewGuid().ToString("N") + ".png");
         File.WriteAllBytes(path, tex.EncodeToPNG());
         return path;

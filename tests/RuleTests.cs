@@ -16,13 +16,6 @@ public class RuleTests
         return new List<Vector2> { new Vector2(x0, y0), new Vector2(x1, y0), new Vector2(x1, y1), new Vector2(x0, y1) };
     }
 
-    static Texture2D Filled(int width, int height, Color color)
-    {
-        var tex = new Texture2D(width, height);
-        tex.SetPixels(Enumerable.Repeat(color, width * height).ToArray());
-        return tex;
-    }
-
     [Fact]
     public void MathHelper_ContainsPoint_TellsInsideFromOutside_InAConcaveOutline()
     {
@@ -65,7 +58,7 @@ public class RuleTests
         var go = new GameObject("picture");
         go.transform.position = position;
         var renderer = go.AddComponent<SpriteRenderer>();
-        renderer.sprite = Sprite.Create(Filled(100, 100, Red), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100f);
+        renderer.sprite = Sprite.Create(App.Filled(100, 100, Red), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100f);
         return new PolygonSpriteSplitter(renderer, new LorlaroPolygon(outline)).ProcessImage();
     }
 
@@ -166,8 +159,8 @@ public class RuleTests
     [Fact]
     public void Watermark_IsBlendedByItsAlphaIntoTheBottomRightCorner()
     {
-        var image = Filled(10, 10, Red);
-        TextureHelper.AddWatermark(image, Filled(4, 2, new Color(1f, 1f, 1f, 0.5f)));
+        var image = App.Filled(10, 10, Red);
+        TextureHelper.AddWatermark(image, App.Filled(4, 2, new Color(1f, 1f, 1f, 0.5f)));
         Assert.Equal(0.5f, image.GetPixel(9, 0).g, 1);
         Assert.Equal(0.5f, image.GetPixel(6, 1).g, 1);
         Assert.Equal(0f, image.GetPixel(5, 0).g);
