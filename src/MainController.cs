@@ -1452,7 +1452,7 @@ public class MainController : MonoBehaviour
         int issues = PlayerPrefs.GetInt("imagesExported", 0);
         // The rate prompt is queued on export counts of 5, 10, 15…; Update then shows it once at
         // most, guarded by the ratedMe key.
-        if ((issues + 1) % 5 == 0)
+        if (issues % 5 == 0 && issues > 0)
         {
             showRateMe = true;
         }

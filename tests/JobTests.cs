@@ -301,17 +301,18 @@ public class JobTests
     }
 
     [Fact]
-    public void Share_ShowsTheRatePromptAfterTheFifthExportOnce()
+    public void Share_ShowsTheRatePromptOnTheSixthExport_NotTheFifth_AndOnlyOnce()
     {
         using var app = new App(RuntimePlatform.LinuxEditor);
         app.Add(Red);
-        for (int i = 0; i < 4; i++) app.Run("tap ShareButton\nwait 1.1");
+        for (int i = 0; i < 5; i++) app.Run("tap ShareButton\nwait 1.1");
         Assert.DoesNotContain("Rate prompt", app.Log);
         app.Run("tap ShareButton\nwait 1.1");
         Assert.Contains("Rate prompt", app.Log);
-        PlayerPrefs.SetInt("imagesExported", 9);
+        PlayerPrefs.SetInt("imagesExported", 10);
         app.Run("tap ShareButton\nwait 1.1");
         Assert.Contains("Not showing rate me", app.Log);
+        Assert.Equal(2, app.Log.Split("Rate prompt").Length);
     }
 
     [Fact]
