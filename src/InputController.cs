@@ -27,13 +27,17 @@ public class InputController : MonoBehaviour
         mouseCleared = Input.GetMouseButton(0);
     }
 
+    static bool IsDown(Touch touch)
+    {
+        return touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled;
+    }
+
     List<Touch> GetTouches()
     {
         var result = new List<Touch>();
         foreach (Touch touch in Input.touches)
         {
-            bool lifted = touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
-            if (!lifted && !clearedFingers.Contains(touch.fingerId))
+            if (IsDown(touch) && !clearedFingers.Contains(touch.fingerId))
             {
                 result.Add(touch);
             }
@@ -44,7 +48,7 @@ public class InputController : MonoBehaviour
     void Update()
     {
         // A cleared finger counts again once it has been lifted.
-        clearedFingers.RemoveWhere(id => !System.Array.Exists(Input.touches, t => t.fingerId == id && t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled));
+        clearedFingers.RemoveWhere(id => !System.Array.Exists(Input.touches, t => t.fingerId == id && IsDown(t)));
         if (!Input.GetMouseButton(0))
         {
             mouseCleared = false;
