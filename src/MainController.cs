@@ -199,7 +199,7 @@ public class MainController : MonoBehaviour
             {
                 NativeToolkit.TakeCameraShot();
             }
-            else
+            else if (webcamTexture != null)
             {
                 SetUndoState("add");
                 CreateImageFromWebcam();
@@ -784,7 +784,7 @@ public class MainController : MonoBehaviour
         }
         else if (ActiveTool == Tool.PhotoTool)
         {
-            if (firstInput)
+            if (firstInput && webcamTexture != null)
             {
                 SetUndoState("add");
                 CreateImageFromWebcam();

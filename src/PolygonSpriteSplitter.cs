@@ -45,6 +45,7 @@ public class PolygonSpriteSplitter
         ppu = this.sprite.pixelsPerUnit;
         localToWorld = spriteRenderer.transform.localToWorldMatrix;
         mutex = mutex ?? new Mutex();
+        finishCount = 0;
         var threads = Mathf.Min(SystemInfo.processorCount, sprite.texture.height);
         var blockSize = texHeight / threads;
         Debug.Log($"{texHeight}px high, {threads} threads, each doing {blockSize} pixels");
@@ -148,6 +149,7 @@ public class PolygonSpriteSplitter
                     
                     if (min.Max.x - min.Min.x < SplittedImageMin || min.Max.y - min.Min.y < SplittedImageMin)
                     {
+                        currentColorChange++; // The discarded pixels keep their own index
                         continue;
                     }
 
@@ -332,7 +334,7 @@ public class PolygonSpriteSplitter
     {
         int iterations = 1;
         int iterationsPassed = 0;
-        var resetEvent = new System.Threading.ManualResetEvent(false);
+        using var resetEvent = new System.Threading.ManualResetEvent(false);
 
         foreach(var item in collection)
         {

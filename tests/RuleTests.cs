@@ -52,14 +52,19 @@ public class RuleTests
         Assert.False(polygon.IsInsideNonNormalized(new Vector2(1.5f, 0.5f)));
     }
 
-    static List<PolygonSpriteSplitter.SplitImage> Split(List<Vector2> outline, Vector3 position)
+    static List<PolygonSpriteSplitter.SplitImage> Split(List<Vector2> outline, Vector3 position, int runs = 1, int size = 100)
     {
         EngineLoop.Reset();
         var go = new GameObject("picture");
         go.transform.position = position;
         var renderer = go.AddComponent<SpriteRenderer>();
-        renderer.sprite = Sprite.Create(App.Filled(100, 100, Red), new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f), 100f);
-        return new PolygonSpriteSplitter(renderer, new LorlaroPolygon(outline)).ProcessImage();
+        renderer.sprite = Sprite.Create(App.Filled(size, size, Red), new Rect(0, 0, size, size), new Vector2(0.5f, 0.5f), size);
+        var splitter = new PolygonSpriteSplitter(renderer, new LorlaroPolygon(outline));
+        for (; runs > 1; runs--)
+        {
+            splitter.ProcessImage();
+        }
+        return splitter.ProcessImage();
     }
 
     [Fact]
@@ -75,12 +80,15 @@ public class RuleTests
         Assert.Equal(103, outside.width);
         Assert.Equal(0, outside.GetPixels32()[52 * 103 + 52].a);
         Assert.Equal(255, outside.GetPixels32()[5 * 103 + 5].a);
+        Assert.Equal(new[] { 303, 503 }, Split(Square(-0.6f, -0.6f, 0.1f, 0.1f), Vector3.zero, runs: 2, size: 500).Select(p => p.ResultTexture.width));
     }
 
     [Fact]
-    public void Splitter_DropsPiecesUnder32Pixels_AndKeepsAWholeCoveredPicture()
+    public void Splitter_DropsPiecesUnder32Pixels_EvenTheFirstFound_AndKeepsAWholeCoveredPicture()
     {
         Assert.Single(Split(Square(-0.1f, -0.1f, 0.1f, 0.1f), Vector3.zero));
+        var corner = Assert.Single(Split(Square(-0.6f, -0.6f, -0.4f, -0.4f), Vector3.zero)).ResultTexture;
+        Assert.Equal(0, corner.GetPixels32()[7 * corner.width + 7].a);
         var whole = Assert.Single(Split(Square(-1f, -1f, 1f, 1f), Vector3.zero));
         Assert.Equal(103, whole.ResultTexture.width);
     }
