@@ -142,7 +142,7 @@ public class MainController : MonoBehaviour
 
 
         NativeToolkit.OnImagePicked += NativeToolkit_OnImagePicked;
-        NativeToolkit.OnCameraShotComplete += NativeToolit_OnCameraShotComplete;
+        NativeToolkit.OnCameraShotComplete += NativeToolkit_OnCameraShotComplete;
         RemoteSettings.Updated += RemoteSettingsUpdated;
 
         BindUI();
@@ -430,7 +430,7 @@ public class MainController : MonoBehaviour
 
     }
 
-    void NativeToolit_OnCameraShotComplete(Texture2D tex, string filePath)
+    void NativeToolkit_OnCameraShotComplete(Texture2D tex, string filePath)
     {
         if (filePath == "Cancelled") return;
         SetUndoState("add");
@@ -495,10 +495,10 @@ public class MainController : MonoBehaviour
             }
             else if (Input.GetKeyDown(KeyCode.F2))
             {
-                Texture2D text = TextToolCamera.instance.GetTextTexture();
-                if (text != null)
+                Texture2D tex = TextToolCamera.instance.GetTextTexture();
+                if (tex != null)
                 {
-                    CollageImage img = CreateImage(text, TextToolCamera.instance.CanvasText.canvas.referencePixelsPerUnit);
+                    CollageImage img = CreateImage(tex, TextToolCamera.instance.CanvasText.canvas.referencePixelsPerUnit);
                     img.TurnPolygonColliderIntoBoxCollider();
                     TextToolCamera.instance.SetText(string.Empty);
                 }
@@ -759,8 +759,8 @@ public class MainController : MonoBehaviour
                 if (img != null)
                 {
                     SetUndoState("copy");
-                    CollageImage news = CopyImage(img);
-                    news.SetScaleToZero();
+                    CollageImage copiedImage = CopyImage(img);
+                    copiedImage.SetScaleToZero();
                     //Kan evt. uit met commentaar
                     SetActiveTool(Tool.HandTool);
                     SoundManager.inst.PlaySound(SoundManager.inst.ToolSound);
@@ -1349,12 +1349,12 @@ public class MainController : MonoBehaviour
         {
             return null;
         }
-        Texture2D images = new Texture2D(webcamTexture.width, webcamTexture.height, TextureFormat.RGBA32, false);
+        Texture2D tex = new Texture2D(webcamTexture.width, webcamTexture.height, TextureFormat.RGBA32, false);
 
-        images.SetPixels32(webcamTexture.GetPixels32());
-        images.Apply();
+        tex.SetPixels32(webcamTexture.GetPixels32());
+        tex.Apply();
 
-        return images;
+        return tex;
     }
 
     bool shareImage;
@@ -1406,15 +1406,14 @@ public class MainController : MonoBehaviour
             var watermark = Watermark.instance.WatermarkSprite.texture;
             // The watermark is scaled so its height is 5% of the screenshot's. For a 1000 px shot
             // that is 50 px, and a 200x100 mark becomes 100x50.
-            int ssImgWidth = Mathf.RoundToInt(screenShot.height * 0.05f);
-            int ssImgHeight = watermark.height;
-            float factor = (float)ssImgWidth / (float)ssImgHeight;
+            int watermarkHeight = Mathf.RoundToInt(screenShot.height * 0.05f);
+            float factor = (float)watermarkHeight / watermark.height;
 
             var watermarkRescaled = new Texture2D(watermark.width, watermark.height, watermark.format, false)
             { filterMode = watermark.filterMode };
             //Copy texture to rescale
             Graphics.CopyTexture(watermark, watermarkRescaled);
-            TextureScale.Bilinear(watermarkRescaled, Mathf.RoundToInt(watermark.width * factor), ssImgWidth);
+            TextureScale.Bilinear(watermarkRescaled, Mathf.RoundToInt(watermark.width * factor), watermarkHeight);
 
             TextureHelper.AddWatermark(screenShot, watermarkRescaled);
             Destroy(watermarkRescaled);
@@ -1449,14 +1448,14 @@ public class MainController : MonoBehaviour
         Destroy(screenShot);
 
 
-        int issues = PlayerPrefs.GetInt("imagesExported", 0);
+        int imagesExported = PlayerPrefs.GetInt("imagesExported", 0);
         // The rate prompt is queued on export counts of 5, 10, 15…; Update then shows it once at
         // most, guarded by the ratedMe key.
-        if (issues % 5 == 0 && issues > 0)
+        if (imagesExported % 5 == 0 && imagesExported > 0)
         {
             showRateMe = true;
         }
-        PlayerPrefs.SetInt("imagesExported", issues + 1);
+        PlayerPrefs.SetInt("imagesExported", imagesExported + 1);
 
         AnalyticsManager.instance.ImageExportEvent();
 

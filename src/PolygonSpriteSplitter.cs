@@ -136,10 +136,10 @@ public class PolygonSpriteSplitter
                     earlyOut = false;
                     var sw2 = new Stopwatch();
                     sw2.Start();
-                    var min = FloodFill(new Vector2Int(x, y), inOut, partsOfImage, value, currentColorChange);
+                    var fillResult = FloodFill(new Vector2Int(x, y), inOut, partsOfImage, value, currentColorChange);
                     sw2.Stop();
                     
-                    count += min.PixelsAffected;
+                    count += fillResult.PixelsAffected;
                     // early out
                     if (count >= height * width)
                     {
@@ -147,7 +147,7 @@ public class PolygonSpriteSplitter
                         earlyOut = true;
                     }
                     
-                    if (min.Max.x - min.Min.x < SplittedImageMin || min.Max.y - min.Min.y < SplittedImageMin)
+                    if (fillResult.Max.x - fillResult.Min.x < SplittedImageMin || fillResult.Max.y - fillResult.Min.y < SplittedImageMin)
                     {
                         currentColorChange++; // The discarded pixels keep their own index
                         continue;
@@ -156,8 +156,8 @@ public class PolygonSpriteSplitter
                     // Add last result image to list
                     var splitImage = new SplitImage
                     {
-                        Min = min.Min,
-                        Max = min.Max,
+                        Min = fillResult.Min,
+                        Max = fillResult.Max,
                         ColorIndex = currentColorChange
                     };
                     list.Add(splitImage);
