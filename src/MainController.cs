@@ -656,7 +656,7 @@ public class MainController : MonoBehaviour
                 }
                 else if (handActiveImage != null)
                 {
-                    var delta = Camera.main.ScreenToWorldPoint((Vector3)position) - Camera.main.ScreenToWorldPoint((Vector3)startInputPosition);
+                    var delta = Camera.main.ScreenToWorldPoint(position) - Camera.main.ScreenToWorldPoint(startInputPosition);
                     delta.z = 0;
                     handActiveImage.transform.position = startImagePosition + delta;
                     if (Application.isEditor)
@@ -740,10 +740,9 @@ public class MainController : MonoBehaviour
                         newScale.y = Mathf.Clamp(newScale.y, minScale, maxScale);
 
 
-                        Vector3 targetScale = newScale;
                         // TargetScale is set along with localScale so the image's own scale easing
                         // does not pull it back.
-                        handActiveImage.TargetScale = handActiveImage.transform.localScale = targetScale;
+                        handActiveImage.TargetScale = handActiveImage.transform.localScale = newScale;
                     }
 
                 }
@@ -811,7 +810,7 @@ public class MainController : MonoBehaviour
         }
         else if (ActiveTool == Tool.CropTool)
         {
-            var wp = Camera.main.ScreenToWorldPoint((Vector3)position);
+            var wp = Camera.main.ScreenToWorldPoint(position);
             // The outline is placed at z -5, in front of the images.
             wp.z = -5;
             if (croppingImage == null)
@@ -1194,8 +1193,7 @@ public class MainController : MonoBehaviour
     {
         var ray = Camera.main.ScreenPointToRay(screenPixelPoint);
         var all = Physics2D.GetRayIntersectionAll(ray, 1000);
-        List<CollageImage> images;
-        images = all.Where(x => x.collider.GetComponent<CollageImage>() != null)
+        List<CollageImage> images = all.Where(x => x.collider.GetComponent<CollageImage>() != null)
             .Select(x => x.collider.GetComponent<CollageImage>()).ToList();
         if (images.Count == 0) return null;
 
@@ -1468,12 +1466,12 @@ public class MainController : MonoBehaviour
         Vector2 canvCenter = new Vector2();
         foreach (Vector3 worldCorner in worldCorners)
         {
-            canvCenter += (Vector2)RectTransformUtility.WorldToScreenPoint(null, worldCorner);
+            canvCenter += RectTransformUtility.WorldToScreenPoint(null, worldCorner);
         }
 
         canvCenter /= worldCorners.Length;
 
-        return (Vector3)canvCenter;
+        return canvCenter;
     }
 
     public List<Vector3> GetCanvasCornersScreenspace()

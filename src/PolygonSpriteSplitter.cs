@@ -134,10 +134,7 @@ public class PolygonSpriteSplitter
                 {
                     bool value = inOut[x, y];
                     earlyOut = false;
-                    var sw2 = new Stopwatch();
-                    sw2.Start();
                     var fillResult = FloodFill(new Vector2Int(x, y), inOut, partsOfImage, value, currentColorChange);
-                    sw2.Stop();
                     
                     count += fillResult.PixelsAffected;
                     // early out
@@ -218,7 +215,7 @@ public class PolygonSpriteSplitter
                             }
                             else
                             {
-                                cols[index] = new Color32((byte)0, (byte)0, (byte)0, (byte)0); // Transparent
+                                cols[index] = new Color32(0, 0, 0, 0); // Transparent
                             }
                         }
                     }
@@ -238,7 +235,7 @@ public class PolygonSpriteSplitter
                         }
                         else
                         {
-                            cols[index] = new Color32((byte)0, (byte)0, (byte)0, (byte)0); // Transparent
+                            cols[index] = new Color32(0, 0, 0, 0); // Transparent
                         }
                     }
                     
@@ -250,9 +247,7 @@ public class PolygonSpriteSplitter
             
             var pixelPosition = (Vector2)(splitImage.Min + splitImage.Max);
             pixelPosition *= 0.5f;
-            var posOffset = PixelPositionToWorldPosition(pixelPosition);
-            Vector3 posOffset2 = posOffset;
-            splitImage.WorldOffset = posOffset2;
+            splitImage.WorldOffset = PixelPositionToWorldPosition(pixelPosition);
         });
         
         foreach (var splitImage in list)
